@@ -1,0 +1,166 @@
+using EasyLeave.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace WebApplication3.Controllers
+{
+    public class HomeController : Controller
+    {
+        Database1Entities2 db = new Database1Entities2();
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+        [HttpPost]
+        public ActionResult Editreq()
+        {
+            int id = int.Parse(Request["cafeId"]);
+            string date1 = Request["fromdate"];
+            string date2 = Request["todate"];
+            DateTime fromdate = Convert.ToDateTime(date1);
+            DateTime todate = Convert.ToDateTime(date2);
+            var reqs = db.requests.Where(u => u.requestId == id);
+            foreach (var r in reqs)
+            {
+                r.requestfrom = fromdate;
+                r.requestto = todate;
+
+                db.SaveChanges();
+                var owners = db.users.Where(us => us.Id == r.Id);
+                foreach (var user in owners)
+                {
+                    return RedirectToAction("Ler", "Home", user);
+                }
+            }
+            return RedirectToAction("Index", "Home");
+        }
+        public ActionResult Del(request r)
+        {
+            var u = db.requests.Where(s => s.requestId == r.requestId);
+            foreach (var j in u)
+            {
+
+                db.requests.Remove(j);
+            }
+
+            db.SaveChanges();
+            var result = db.users.Where(j => j.Id == r.Id);
+            foreach (var row in result)
+            {
+                return RedirectToAction("Ler", "Home", row);
+            }
+
+
+            return RedirectToAction("Index", "Home");
+        }
+        public ActionResult Ler(user u)
+        {
+            return View(u);
+        }
+        public ActionResult H(user u)
+        {
+            return View(u);
+        }
+            public ActionResult Home(int Id)
+        {
+            var log = db.users.Where(s => s.Id == Id);
+            user l = new user();
+            foreach (var log2 in log)
+            {
+                l = log2;
+            }
+            return View(l);
+        }
+        
+        public ActionResult La(user u)
+        {
+
+          
+            return View(u);
+        }
+       
+
+
+        public ActionResult Lr(user u)
+        {
+            return View(u);
+        }
+        public ActionResult F()
+        {
+            return View();
+        }
+
+        [HttpPost]
+        public ActionResult login()
+        {
+            IQueryable<user> u;
+            string user = Request["email"];
+            string pass = Request["pass"];
+            user lo = new user();
+            u = db.users.Where(s => s.username == user && s.password == pass);
+            
+            foreach (var row in u)
+            {
+                
+                if(row.role == "user")
+                {
+                    return RedirectToAction("Home", "Home", new { Id = row.Id });
+                }
+                else if (row.role == "admin")
+                {
+                    return RedirectToAction("Admin", "Admin");
+                }
+
+            }
+            return RedirectToAction("f", "Home");
+        }
+
+
+        public ActionResult Add()
+        {
+            return View();
+        }
+
+        public ActionResult Admin()
+        {
+            return View();
+        }
+        public ActionResult Views()
+        {
+            return View();
+        }
+
+        public ActionResult Requests(user u)
+        {
+            return View(u);
+        }
+        [HttpPost]
+        public ActionResult Reqs(user u)
+        {
+            string date1 = Request["fromdate"];
+            string date2 = Request["todate"];
+            DateTime fromdate = Convert.ToDateTime(date1);
+            DateTime todate = Convert.ToDateTime(date2);
+            request r = new request
+            {
+                requestId = 1,
+                Id = u.Id,
+                requestfrom = fromdate,
+                requestto = todate,
+                status = 0
+            };
+            
+            db.requests.Add(r);
+            
+            db.SaveChanges();
+           
+            return RedirectToAction("Home", "Home", u);
+
+        }
+    }
+
+}
