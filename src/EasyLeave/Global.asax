@@ -1,0 +1,1 @@
+<%@ Application Inherits="EasyLeave.MvcApplication" Language="C#" %>
