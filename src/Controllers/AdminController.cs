@@ -62,12 +62,8 @@ namespace EasyLeave.Controllers
                         mail.Body = body;
                         mail.IsBodyHtml = false;
                         SmtpClient smtp = new SmtpClient();
-                        smtp.Host = "smtp.gmail.com";
-                        smtp.EnableSsl = true;
                         NetworkCredential NetworkCred = new NetworkCredential("leave.notify@mail.example", "<SMTP_PASSWORD>");
-                        smtp.UseDefaultCredentials = true;
                         smtp.Credentials = NetworkCred;
-                        smtp.Port = 587;
                         smtp.Send(mail);
                         ViewBag.Message = "Email Sent";
                     }
@@ -149,12 +145,8 @@ namespace EasyLeave.Controllers
                         mail.Body = body;
                         mail.IsBodyHtml = false;
                         SmtpClient smtp = new SmtpClient();
-                        smtp.Host = "smtp.gmail.com";
-                        smtp.EnableSsl = true;
                         NetworkCredential NetworkCred = new NetworkCredential("leave.notify@mail.example", "<SMTP_PASSWORD>");
-                        smtp.UseDefaultCredentials = true;
                         smtp.Credentials = NetworkCred;
-                        smtp.Port = 587;
                         smtp.Send(mail);
                         ViewBag.Message = "Email Sent";
                     }
