@@ -22,7 +22,7 @@ u=emp$$$RANDOM
 post /Admin/Addemp username=$u pass=pw email=$u@easyleave.example > /dev/null
 home=$(post /Home/login email=$u pass=pw)
 id=${home##*/}
-check "added employee logs in" "/Home/Home/[0-9]*$" "$home"
+check "added employee logs in" "/Home/Home/[0-9][0-9]*$" "$home"
 check "search finds the employee" "\"username\":\"$u\"" "$(get "/Admin/SearchUsers?name=$u")"
 check "search finds no unknown user" "^$" "$(get "/Admin/SearchUsers?name=no-$u")"
 check "employee home" "Welcome $u" "$(get /Home/Home/$id)"
