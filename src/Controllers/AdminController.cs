@@ -11,6 +11,11 @@ namespace EasyLeave.Controllers
     public class AdminController : Controller
     {
         Database1Entities2 db = new Database1Entities2();
+        protected override void OnAuthorization(AuthorizationContext filterContext)
+        {
+            if ((string)Session["role"] != "admin")
+                filterContext.Result = RedirectToAction("Index", "Home");
+        }
         public ActionResult Admin()
         {
             return View();
@@ -106,7 +111,7 @@ namespace EasyLeave.Controllers
         public JsonResult SearchUsers(string name)
         {
             var found = db.users.Where(users => users.username.Equals(name));
-            var first = found.FirstOrDefault();
+            var first = found.Select(u => new { u.Id, u.username, u.role, u.email }).FirstOrDefault();
             return Json(first, JsonRequestBehavior.AllowGet);
         }
         public ActionResult Viewreqs()
@@ -118,6 +123,8 @@ namespace EasyLeave.Controllers
         {
             return View();
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Rej(request r)
         {
             var u = db.requests.Where(s => s.requestId == r.requestId);

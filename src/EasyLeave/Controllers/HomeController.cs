@@ -12,6 +12,7 @@ namespace WebApplication3.Controllers
         Database1Entities2 db = new Database1Entities2();
         public ActionResult Index()
         {
+            Session.Clear();
             return View();
         }
 
@@ -19,11 +20,12 @@ namespace WebApplication3.Controllers
         public ActionResult Editreq()
         {
             int id = int.Parse(Request["cafeId"]);
+            int? me = Session["Id"] as int?;
             string date1 = Request["fromdate"];
             string date2 = Request["todate"];
             DateTime fromdate = Convert.ToDateTime(date1);
             DateTime todate = Convert.ToDateTime(date2);
-            var reqs = db.requests.Where(u => u.requestId == id);
+            var reqs = db.requests.Where(u => u.requestId == id && u.Id == me);
             foreach (var r in reqs)
             {
                 r.requestfrom = fromdate;
@@ -33,14 +35,18 @@ namespace WebApplication3.Controllers
                 var owners = db.users.Where(us => us.Id == r.Id);
                 foreach (var user in owners)
                 {
-                    return RedirectToAction("Ler", "Home", user);
+                    return RedirectToAction("Ler", "Home", new { user.Id });
                 }
             }
             return RedirectToAction("Index", "Home");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Del(request r)
         {
-            var u = db.requests.Where(s => s.requestId == r.requestId);
+            if (r.Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
+            var u = db.requests.Where(s => s.requestId == r.requestId && s.Id == r.Id);
             foreach (var j in u)
             {
 
@@ -51,7 +57,7 @@ namespace WebApplication3.Controllers
             var result = db.users.Where(j => j.Id == r.Id);
             foreach (var row in result)
             {
-                return RedirectToAction("Ler", "Home", row);
+                return RedirectToAction("Ler", "Home", new { row.Id });
             }
 
 
@@ -59,14 +65,20 @@ namespace WebApplication3.Controllers
         }
         public ActionResult Ler(user u)
         {
+            if (u.Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
             return View(u);
         }
         public ActionResult H(user u)
         {
+            if (u.Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
             return View(u);
         }
             public ActionResult Home(int Id)
         {
+            if (Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
             var log = db.users.Where(s => s.Id == Id);
             user l = new user();
             foreach (var log2 in log)
@@ -78,6 +90,8 @@ namespace WebApplication3.Controllers
         
         public ActionResult La(user u)
         {
+            if (u.Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
 
           
             return View(u);
@@ -105,7 +119,8 @@ namespace WebApplication3.Controllers
             
             foreach (var row in u)
             {
-                
+                Session["Id"] = row.Id;
+                Session["role"] = row.role;
                 if(row.role == "user")
                 {
                     return RedirectToAction("Home", "Home", new { Id = row.Id });
@@ -131,16 +146,22 @@ namespace WebApplication3.Controllers
         }
         public ActionResult Views()
         {
+            if ((string)Session["role"] != "admin")
+                return RedirectToAction("Index", "Home");
             return View();
         }
 
         public ActionResult Requests(user u)
         {
+            if (u.Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
             return View(u);
         }
         [HttpPost]
         public ActionResult Reqs(user u)
         {
+            if (u.Id != Session["Id"] as int?)
+                return RedirectToAction("Index", "Home");
             string date1 = Request["fromdate"];
             string date2 = Request["todate"];
             DateTime fromdate = Convert.ToDateTime(date1);
