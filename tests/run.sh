@@ -11,7 +11,7 @@ for i in $(seq 150); do curl -sf -o /dev/null $B/ && break; sleep 2; done
 # Each visitor keeps its own cookies: as=admin or as=emp.
 get() { curl -s -m 120 -b run/$as.jar -c run/$as.jar "${@:2}" "$B$1"; }
 post() { url=$1; shift; get "$url" -o /dev/null -w '%{redirect_url}' "${@/#/-d}"; }
-token() { get "$1" | grep -o 'Token" type="hidden" value="[^"]*' | head -1 | sed 's/.*"//'; }
+token() { grep -o 'Token" type="hidden" value="[^"]*' <<< "$1" | head -1 | sed 's/.*"//'; }
 check() {
     if grep -q -- "$2" <<< "$3"; then passed=$((passed + 1)); else failed=$((failed + 1)); echo "FAIL: $1"; fi
 }
@@ -39,16 +39,17 @@ check "employee home" "Welcome $u" "$(get /Home/Home/$id)"
 for month in 01 02 03; do post /Home/Reqs Id=$id fromdate=2027-$month-04 todate=2027-$month-06 > /dev/null; done
 check "request is pending" "2027-01-04</td><td>2027-01-06</td><td>Pending" "$(get /Home/Requests/$id)"
 check "admin sees pending request" "$u" "$(as=admin get /Admin/Viewreqs)"
-reqs=($(get /Home/Ler/$id | grep -o 'cafeId" value="[0-9]*' | grep -o '[0-9]*$'))
+ler=$(get /Home/Ler/$id)
+reqs=($(grep -o 'cafeId" value="[0-9]*' <<< "$ler" | grep -o '[0-9]*$'))
 check "edit request keeps the user out of the URL" "/Home/Ler/$id$" "$(post /Home/Editreq cafeId=${reqs[0]} fromdate=2027-01-05 todate=2027-01-07)"
 check "edit request" 'value="2027-01-07"' "$(get /Home/Ler/$id)"
 get "/Home/Del?requestId=${reqs[2]}&Id=$id" > /dev/null
 check "no delete by link" "^3$" "$(get /Home/Ler/$id | grep -c cafeId)"
-post /Home/Del requestId=${reqs[2]} Id=$id __RequestVerificationToken=$(token /Home/Ler/$id) > /dev/null
+post /Home/Del requestId=${reqs[2]} Id=$id __RequestVerificationToken=$(token "$ler") > /dev/null
 check "delete request" "^2$" "$(get /Home/Ler/$id | grep -c cafeId)"
 as=admin
 post /Admin/Acc cafeId=${reqs[0]} from=2027-01-05 to=2027-01-09 > /dev/null
-post /Admin/Rej requestId=${reqs[1]} Id=$id __RequestVerificationToken=$(token /Admin/Viewreqs) > /dev/null
+post /Admin/Rej requestId=${reqs[1]} Id=$id __RequestVerificationToken=$(token "$(get /Admin/Viewreqs)") > /dev/null
 get "/Admin/Rej?requestId=${reqs[0]}&Id=$id" > /dev/null # a link rejects nothing: still accepted below
 mails=$(grep -l "To: $u@" $mail/* | xargs cat)
 check "accept mail" "accepted from 2027-01-05 to 2027-01-09" "$mails"
