@@ -5,7 +5,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
-namespace WebApplication3.Controllers
+namespace EasyLeave.Controllers
 {
     public class HomeController : Controller
     {
