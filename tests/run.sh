@@ -22,12 +22,12 @@ check "wrong login page" "Wrong user name or password" "$(get /Home/f)"
 check "admin pages need the admin" "/$" "$(post /Admin/Viewemps)"
 check "employee list needs the admin" "/$" "$(post /Home/Views)"
 as=admin
-check "admin logs in" "/Admin/Admin$" "$(post /Home/login email=admin pass=admin)"
-check "wrong password" "/Home/f$" "$(post /Home/login email=admin pass=wrong)"
+check "admin logs in" "/Admin/Admin$" "$(post /Home/login username=admin pass=admin)"
+check "wrong password" "/Home/f$" "$(post /Home/login username=admin pass=wrong)"
 check "admin menu" "/Admin/Viewreqs" "$(get /Admin/Admin)"
 u=emp$$$RANDOM
 post /Admin/Addemp username=$u pass=pw email=$u@easyleave.example > /dev/null
-home=$(as=emp post /Home/login email=$u pass=pw)
+home=$(as=emp post /Home/login username=$u pass=pw)
 id=${home##*/}
 check "added employee logs in" "/Home/Home/[0-9][0-9]*$" "$home"
 check "search finds the employee, without password" "^{\"Id\":$id,\"username\":\"$u\",\"role\":\"user\",\"email\":\"$u@easyleave.example\"}$" "$(get "/Admin/SearchUsers?name=$u")"
@@ -40,15 +40,15 @@ for month in 01 02 03; do post /Home/Reqs Id=$id fromdate=2027-$month-04 todate=
 check "request is pending" "2027-01-04</td><td>2027-01-06</td><td>Pending" "$(get /Home/Requests/$id)"
 check "admin sees pending request" "$u" "$(as=admin get /Admin/Viewreqs)"
 ler=$(get /Home/Ler/$id)
-reqs=($(grep -o 'cafeId" value="[0-9]*' <<< "$ler" | grep -o '[0-9]*$'))
-check "edit request keeps the user out of the URL" "/Home/Ler/$id$" "$(post /Home/Editreq cafeId=${reqs[0]} fromdate=2027-01-05 todate=2027-01-07)"
+reqs=($(grep -o 'requestId" value="[0-9]*' <<< "$ler" | grep -o '[0-9]*$'))
+check "edit request keeps the user out of the URL" "/Home/Ler/$id$" "$(post /Home/Editreq requestId=${reqs[0]} fromdate=2027-01-05 todate=2027-01-07)"
 check "edit request" 'value="2027-01-07"' "$(get /Home/Ler/$id)"
 get "/Home/Del?requestId=${reqs[2]}&Id=$id" > /dev/null
-check "no delete by link" "^3$" "$(get /Home/Ler/$id | grep -c cafeId)"
+check "no delete by link" "^3$" "$(get /Home/Ler/$id | grep -c requestId)"
 post /Home/Del requestId=${reqs[2]} Id=$id __RequestVerificationToken=$(token "$ler") > /dev/null
-check "delete request" "^2$" "$(get /Home/Ler/$id | grep -c cafeId)"
+check "delete request" "^2$" "$(get /Home/Ler/$id | grep -c requestId)"
 as=admin
-post /Admin/Acc cafeId=${reqs[0]} from=2027-01-05 to=2027-01-09 > /dev/null
+post /Admin/Acc requestId=${reqs[0]} from=2027-01-05 to=2027-01-09 > /dev/null
 post /Admin/Rej requestId=${reqs[1]} Id=$id __RequestVerificationToken=$(token "$(get /Admin/Viewreqs)") > /dev/null
 get "/Admin/Rej?requestId=${reqs[0]}&Id=$id" > /dev/null # a link rejects nothing: still accepted below
 mails=$(grep -l "To: $u@" $mail/* | xargs cat)
@@ -58,7 +58,7 @@ as=emp
 check "accepted" "2027-01-05</td><td>2027-01-07</td><td>Accepted" "$(get /Home/Requests/$id)"
 check "rejected" "2027-02-04</td><td>2027-02-06</td><td>Rejected" "$(get /Home/Requests/$id)"
 check "my leaves" "2027-01-05</td><td>2027-01-09" "$(get /Home/La/$id)"
-as=admin post /Admin/Editemp cafeId=$id username=$u pass=pw email=$u@new.example > /dev/null
+as=admin post /Admin/Editemp Id=$id username=$u pass=pw email=$u@new.example > /dev/null
 check "edited employee listed" "value=\"$u@new.example\"" "$(as=admin get /Admin/Viewemps)"
 check "my details" "Mail: $u@new.example" "$(get /Home/H/$id)"
 as=admin

@@ -27,7 +27,7 @@ namespace EasyLeave.Controllers
         [HttpPost]
         public ActionResult Acc()
         {
-            int id = int.Parse(Request["cafeId"]);
+            int id = int.Parse(Request["requestId"]);
             string date1 = Request["from"];
             string date2 = Request["to"];
             DateTime fromdate = Convert.ToDateTime(date1);
@@ -92,7 +92,7 @@ namespace EasyLeave.Controllers
         [HttpPost]
         public ActionResult Editemp()
         {
-            int id = int.Parse(Request["cafeId"]);
+            int id = int.Parse(Request["Id"]);
             string username = Request["username"];
             string pass = Request["pass"];
             string email = Request["email"];

@@ -19,7 +19,7 @@ namespace EasyLeave.Controllers
         [HttpPost]
         public ActionResult Editreq()
         {
-            int id = int.Parse(Request["cafeId"]);
+            int id = int.Parse(Request["requestId"]);
             int? me = Session["Id"] as int?;
             string date1 = Request["fromdate"];
             string date2 = Request["todate"];
@@ -112,7 +112,7 @@ namespace EasyLeave.Controllers
         public ActionResult login()
         {
             IQueryable<user> u;
-            string user = Request["email"];
+            string user = Request["username"];
             string pass = Request["pass"];
             user lo = new user();
             u = db.users.Where(s => s.username == user && s.password == pass);
