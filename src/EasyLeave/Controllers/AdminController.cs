@@ -28,10 +28,8 @@ namespace EasyLeave.Controllers
         public ActionResult Acc()
         {
             int id = int.Parse(Request["requestId"]);
-            string date1 = Request["from"];
-            string date2 = Request["to"];
-            DateTime fromdate = Convert.ToDateTime(date1);
-            DateTime todate = Convert.ToDateTime(date2);
+            DateTime fromdate = Convert.ToDateTime(Request["from"]);
+            DateTime todate = Convert.ToDateTime(Request["to"]);
           
             var u = db.requests.Where(s => s.requestId == id);
             foreach (var r in u)

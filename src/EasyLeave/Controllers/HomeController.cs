@@ -21,10 +21,8 @@ namespace EasyLeave.Controllers
         {
             int id = int.Parse(Request["requestId"]);
             int? me = Session["Id"] as int?;
-            string date1 = Request["fromdate"];
-            string date2 = Request["todate"];
-            DateTime fromdate = Convert.ToDateTime(date1);
-            DateTime todate = Convert.ToDateTime(date2);
+            DateTime fromdate = Convert.ToDateTime(Request["fromdate"]);
+            DateTime todate = Convert.ToDateTime(Request["todate"]);
             var reqs = db.requests.Where(u => u.requestId == id && u.Id == me);
             foreach (var r in reqs)
             {
@@ -114,7 +112,6 @@ namespace EasyLeave.Controllers
             IQueryable<user> u;
             string user = Request["username"];
             string pass = Request["pass"];
-            user lo = new user();
             u = db.users.Where(s => s.username == user && s.password == pass);
             
             foreach (var row in u)
@@ -162,10 +159,8 @@ namespace EasyLeave.Controllers
         {
             if (u.Id != Session["Id"] as int?)
                 return RedirectToAction("Index", "Home");
-            string date1 = Request["fromdate"];
-            string date2 = Request["todate"];
-            DateTime fromdate = Convert.ToDateTime(date1);
-            DateTime todate = Convert.ToDateTime(date2);
+            DateTime fromdate = Convert.ToDateTime(Request["fromdate"]);
+            DateTime todate = Convert.ToDateTime(Request["todate"]);
             request r = new request
             {
                 requestId = 1,
